@@ -167,6 +167,16 @@ namespace FENMERO
 		{
 			set
 			{
+				// Each message is a line of the log file beside the program, opened on first use.
+				lock (typeof(FENMEROPanel))
+				{
+					if (m_oLogWriter == null)
+					{
+						m_oLogWriter = new StreamWriter(Path.ChangeExtension(Assembly.GetExecutingAssembly().Location, ".log"), true);
+						m_oLogWriter.AutoFlush = true;
+					}
+					m_oLogWriter.WriteLine(value);
+				}
 			}
 		}
 		//Event Handlers
@@ -824,9 +834,13 @@ namespace FENMERO
 		}
 		~FENMEROPanel()
 		{
-			if (m_oLogWriter != null)
+			lock (typeof(FENMEROPanel))
 			{
-				m_oLogWriter.Close();
+				if (m_oLogWriter != null)
+				{
+					m_oLogWriter.Close();
+					m_oLogWriter = null;
+				}
 			}
 		}
 	}
