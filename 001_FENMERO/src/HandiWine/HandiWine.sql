@@ -1,0 +1,11 @@
+CREATE TABLE Config(id NVARCHAR(100) PRIMARY KEY, value NVARCHAR(200));
+CREATE TABLE Wine(id INT PRIMARY KEY, label NVARCHAR(100), barcode NVARCHAR(20), id_country INT, id_region INT, id_winery INT, id_brand INT, id_variety INT, colour NVARCHAR(20), vintage INT, retail NUMERIC(10,2), p_updated DATETIME);
+CREATE TABLE Country(id INT PRIMARY KEY, name NVARCHAR(50), p_updated DATETIME);
+CREATE TABLE Region(id INT PRIMARY KEY, name NVARCHAR(50), id_country INT, p_updated DATETIME);
+CREATE TABLE Winery(id INT PRIMARY KEY, name NVARCHAR(50), id_region INT, p_updated DATETIME);
+CREATE TABLE Brand(id INT PRIMARY KEY, name NVARCHAR(50), id_winery INT, p_updated DATETIME);
+CREATE TABLE Variety(id INT PRIMARY KEY, name NVARCHAR(50), p_updated DATETIME);
+CREATE TABLE Reviewer(id INT PRIMARY KEY, name NVARCHAR(50));
+CREATE TABLE Reviews(id INT PRIMARY KEY, id_wine INT, id_reviewer INT, review_date DATETIME, review_comments NTEXT, p_updated DATETIME);
+CREATE TABLE Cellar(id INT IDENTITY, id_wine INT, quantity INT, location NVARCHAR(10), purchase NUMERIC(10,2), date_time DATETIME, comments NVARCHAR(100), p_updated DATETIME);
+CREATE TABLE Bookmarks(id INT PRIMARY KEY, updated DATETIME);
