@@ -54,6 +54,7 @@ namespace FENMERO
             m_sLastError = "";
             // Buffer mode is set before opening so the driver opens with it in effect.
             LCUDRVCs.OBRChangeBuffMode(0);
+            bScannerThreadContinue = true;
             rc = (uint)LCUDRVCs.OBROpen(new IntPtr(), 0);
             // This driver code is checked first so a trigger key failure gets its own message
             // instead of the generic one.

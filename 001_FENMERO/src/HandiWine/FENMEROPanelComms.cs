@@ -160,7 +160,7 @@ namespace HandiWine
 					{
 						CommStatusText = "Connecting";
 
-						if (!m_oRas.Open(connName, m_oConfig["RSU"], m_oConfig["RAP"], m_oConfig["RAH"], 30000))
+						if (!m_oRas.Open(connName, m_oConfig["RAU"], m_oConfig["RAP"], m_oConfig["RAH"], 30000))
 						{
 							CommStatusText = "";
 							MessageText = m_oRas.LastError;
@@ -602,7 +602,7 @@ namespace HandiWine
 				{
 					oCount.Parameters.Clear();
 					oCount.Parameters.Add(new SqlCeParameter("@id", sKeyValue));
-					int iRecordCount = (int)oCount.ExecuteScalar();
+					int iRecordCount = Convert.ToInt32(oCount.ExecuteScalar());
 
 					if (iRecordCount == 0) 
 					{

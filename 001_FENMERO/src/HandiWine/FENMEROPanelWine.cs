@@ -440,13 +440,13 @@ namespace HandiWine
 		protected override void int_SetFocusText(object sender, System.EventArgs e)
 		{
 			// Special Handling
-			if (m_bActivated && m_oFocusControl is FENMERO.FENMEROTextBox)
+			if (m_bActivated && m_oInputControl is FENMERO.FENMEROTextBox)
 			{
-				FENMERO.FENMEROTextBox txtSave = (FENMERO.FENMEROTextBox)m_oFocusControl;
+				FENMERO.FENMEROTextBox txtSave = (FENMERO.FENMEROTextBox)m_oInputControl;
 
 				if (tabControlWine.SelectedIndex != 1)
 				{
-					m_oFocusControl = m_txtBarcodeSearch;
+					m_oInputControl = m_txtBarcodeSearch;
 					if (tabControlWine.SelectedIndex > 1)
 					{
 						foreach (Control oControl in tabWineSearch.Controls)
@@ -460,7 +460,7 @@ namespace HandiWine
 				base.int_SetFocusText(sender, e);
 
 				if (tabControlWine.SelectedIndex > 1)
-					m_oFocusControl = txtSave;
+					m_oInputControl = txtSave;
 			}
 		}
 

@@ -181,7 +181,7 @@ namespace System.RAS {
             sStatus = "RASCS_Connected";
             break;
             case RASCONNSTATE.RASCS_Disconnected:
-            sStatus = "RASCS_Disconnecte";
+            sStatus = "RASCS_Disconnected";
             break;
 
 
