@@ -268,7 +268,7 @@ namespace FENMERO
 				else if (oItem is FENMEROComboBoxItem)
 				{
 					((FENMEROComboBoxItem) oItem).Item = value;
-					base.SetItemCore(iIndex, value);
+					base.SetItemCore(iIndex, oItem);
 				}
 			}
 		}

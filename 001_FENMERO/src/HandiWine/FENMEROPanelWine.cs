@@ -1456,6 +1456,7 @@ namespace HandiWine
 					{
 						sFieldName = ((FENMERO.FENMERODateTime)oControl).Tag;
 						sValue = String.Format("{0:dd MMM yyyy}",((FENMERO.FENMERODateTime)oControl).Value);
+						sOp = ((SearchControlDef)m_oSearchControls[sFieldName + "_OP"]).oControl.Text;
 					}
 					else if (oControl is FENMERO.FENMEROComboBox)
 					{
@@ -2091,12 +2092,11 @@ namespace HandiWine
 		}
 
 		/// <summary>
-		/// Fields named "id_…" are foreign keys to a lookup table. The name must be at least 3
-		/// characters long, or Substring throws.
+		/// Fields named "id_…" are foreign keys to a lookup table.
 		/// </summary>
 		private bool IsLookupField(string sFieldName)
 		{
-			if (sFieldName.Substring(0,3) == "id_")
+			if (sFieldName.StartsWith("id_"))
 				return true;
 			return false;
 		}
@@ -2417,8 +2417,7 @@ namespace HandiWine
 				// provider returns.
 				long lUserId = (long)oResult;
 				if (lUserId >= 2000000000)
-					iUserId = (int)lUserId;
-				iUserId++;
+					iUserId = (int)lUserId + 1;
 			}
 			return iUserId;
 		}
