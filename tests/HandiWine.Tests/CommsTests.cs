@@ -58,6 +58,8 @@ namespace HandiWine.Tests
 				Assert.EndsWith("Complete\r\n", sLog);
 				Assert.Equal(8L, oProgram.Scalar("SELECT COUNT(*) FROM Wine"));
 				Assert.NotEqual("", oProgram.Config["TB0"]);
+				// Tables made from the service's schema keep their ids unique.
+				Assert.Throws<System.Data.SqlServerCe.SqlCeException>(() => oProgram.Exec("INSERT INTO Wine(id) VALUES(1)"));
 
 				// A wine made on the handheld, with a cellar entry, a review and a bookmark, as the Wine
 				// panel writes them.

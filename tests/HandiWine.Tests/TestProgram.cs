@@ -131,6 +131,11 @@ namespace HandiWine.Tests
 			return Field(oObject.GetType(), sField).GetValue(oObject);
 		}
 
+		public static void SetField(object oObject, string sField, object oValue)
+		{
+			Field(oObject.GetType(), sField).SetValue(oObject, oValue);
+		}
+
 		public static object GetStatic(Type oType, string sField)
 		{
 			return Field(oType, sField).GetValue(null);
