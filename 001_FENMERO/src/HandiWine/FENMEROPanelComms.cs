@@ -80,8 +80,8 @@ namespace HandiWine
 			// btnStart
 			// 
 			this.btnStart.BitmapName = "comm.bmp";
-			this.btnStart.Location = new System.Drawing.Point(93, 244);
-			this.btnStart.Size = new System.Drawing.Size(50, 20);
+			// Bounds, unlike Location and Size, moves the button's picture with it.
+			this.btnStart.Bounds = new System.Drawing.Rectangle(93, 244, 50, 20);
 			this.btnStart.Click += new System.EventHandler(this.btnStart_Click);
 
 			// add controls to screen
