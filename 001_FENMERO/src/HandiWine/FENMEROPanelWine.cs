@@ -449,9 +449,9 @@ namespace HandiWine
 					m_oInputControl = m_txtBarcodeSearch;
 					if (tabControlWine.SelectedIndex > 1)
 					{
-						foreach (Control oControl in tabWineSearch.Controls)
+						foreach (Control oControl in pnlSearchControls.Controls)
 						{
-							if (!(oControl is RadioButton) && !(oControl is FENMERO.CButton))
+							if (oControl is TextBox || oControl is FENMERO.FENMEROComboBox)
 								oControl.Text = "";
 						}
 					}
@@ -462,6 +462,8 @@ namespace HandiWine
 				if (tabControlWine.SelectedIndex > 1)
 					m_oInputControl = txtSave;
 			}
+			else
+				base.int_SetFocusText(sender, e);
 		}
 
 		/// <summary>
