@@ -69,6 +69,9 @@ namespace HandiWine.Tests
 				Assert.Equal("DATETIME", ((FieldSchema)oSchema["date_time"]).ProviderType);
 				Assert.Equal("NTEXT", ((FieldSchema)((Hashtable)TestProgram.Invoke(oPanel, "GetTableSchema", "Reviews"))["review_comments"]).ProviderType);
 				Assert.Null(TestProgram.Invoke(oPanel, "GetTableSchema", "NoSuchTable"));
+				// The error is a line of the log beside the program.
+				string sLog = System.IO.Path.ChangeExtension(typeof(Program).Assembly.Location, ".log");
+				Assert.Contains("select * from NoSuchTable : ", System.IO.File.ReadAllText(sLog));
 			}
 		}
 
