@@ -30,17 +30,6 @@ namespace HandiWine.Tests
 			return sUrl;
 		}
 
-		private static string RunStart(TestProgram oProgram)
-		{
-			oProgram.ShowPanel("Comms");
-			FENMEROPanel oPanel = oProgram.Panel("Comms");
-			TextBox txtMessage = (TextBox)TestProgram.Get(oPanel, "txtMessage");
-			CButton btnStart = (CButton)TestProgram.Get(oPanel, "btnStart");
-			btnStart.PerformClick();
-			TestProgram.WaitFor(() => btnStart.Enabled, 60);
-			return txtMessage.Text;
-		}
-
 		private static int Count(string sText, string sPart)
 		{
 			return sText.Split(new string[] { sPart }, StringSplitOptions.None).Length - 1;
@@ -54,7 +43,7 @@ namespace HandiWine.Tests
 				oProgram.Config["WSS"] = StartService(oProgram.Folder);
 				oProgram.Config["WSU"] = "tester";
 
-				string sLog = RunStart(oProgram);
+				string sLog = oProgram.RunStart();
 				Assert.EndsWith("Complete\r\n", sLog);
 				Assert.Equal(8L, oProgram.Scalar("SELECT COUNT(*) FROM Wine"));
 				Assert.NotEqual("", oProgram.Config["TB0"]);
@@ -70,7 +59,7 @@ namespace HandiWine.Tests
 				oProgram.Exec("INSERT INTO Cellar(id_wine, quantity, location, purchase, date_time, p_updated) VALUES(2000000000, 6, 'A1', 12.5, '13 Dec 2026', '" + sNow + "')");
 				oProgram.Exec("INSERT INTO Bookmarks(id, updated) VALUES(2000000000, '" + sNow + "')");
 
-				sLog = RunStart(oProgram);
+				sLog = oProgram.RunStart();
 				Assert.EndsWith("Complete\r\n", sLog);
 				object oNewId = oProgram.Scalar("SELECT id FROM Wine WHERE label = 'Cellar Door Blend'");
 				Assert.True((int)oNewId < 2000000000);
@@ -80,7 +69,7 @@ namespace HandiWine.Tests
 				Assert.Equal(oNewId, oProgram.Scalar("SELECT id FROM Bookmarks"));
 
 				// Nothing changed: one round.
-				sLog = RunStart(oProgram);
+				sLog = oProgram.RunStart();
 				Assert.Equal(1, Count(sLog, "Requesting Updates"));
 				Assert.EndsWith("Complete\r\n", sLog);
 			}
@@ -92,7 +81,7 @@ namespace HandiWine.Tests
 			using (TestProgram oProgram = new TestProgram())
 			{
 				oProgram.Config["WSS"] = "http://127.0.0.1:9/gencomm/";
-				Assert.Contains("Invalid communications setup", RunStart(oProgram));
+				Assert.Contains("Invalid communications setup", oProgram.RunStart());
 			}
 		}
 	}

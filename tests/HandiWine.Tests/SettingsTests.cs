@@ -7,16 +7,6 @@ namespace HandiWine.Tests
 {
 	public class SettingsTests
 	{
-		private static string RunStart(TestProgram oProgram)
-		{
-			oProgram.Menu("mnuComms").PerformClick();
-			FENMEROPanel oPanel = oProgram.Panel("Comms");
-			CButton btnStart = (CButton)TestProgram.Get(oPanel, "btnStart");
-			btnStart.PerformClick();
-			TestProgram.WaitFor(() => btnStart.Enabled, 30);
-			return ((TextBox)TestProgram.Get(oPanel, "txtMessage")).Text;
-		}
-
 		[Fact]
 		public void SubscriptionSettings_ListsTheConnections_AndTheTickSavesEachBoxUnderItsTag()
 		{
@@ -65,7 +55,7 @@ namespace HandiWine.Tests
 				oProgram.Config["WSS"] = "http://127.0.0.1:9/gencomm/";
 				oProgram.Config["WSU"] = "tester";
 				oProgram.Config["RAN"] = "802.11b Network";
-				Assert.StartsWith("Starting RAS 802.11b Network\r\nStarting comms to http://127.0.0.1:9/gencomm/\r\nRequesting Updates\r\n", RunStart(oProgram));
+				Assert.StartsWith("Starting RAS 802.11b Network\r\nStarting comms to http://127.0.0.1:9/gencomm/\r\nRequesting Updates\r\n", oProgram.RunStart());
 			}
 		}
 
@@ -79,11 +69,11 @@ namespace HandiWine.Tests
 
 				// "None", as the tick stores it, dials nothing.
 				oProgram.Config["RAN"] = "None";
-				Assert.StartsWith("Starting comms to ", RunStart(oProgram));
+				Assert.StartsWith("Starting comms to ", oProgram.RunStart());
 
 				// The stand-in phonebook is empty, so any other name fails to dial.
 				oProgram.Config["RAN"] = "Office";
-				Assert.Equal("Starting RAS Office\r\nERROR_CANNOT_FIND_PHONEBOOK_ENTRY\r\n", RunStart(oProgram));
+				Assert.Equal("Starting RAS Office\r\nERROR_CANNOT_FIND_PHONEBOOK_ENTRY\r\n", oProgram.RunStart());
 				Assert.Equal("", ((Label)TestProgram.Get(oProgram.Panel("Comms"), "lblCommStatus")).Text);
 			}
 		}

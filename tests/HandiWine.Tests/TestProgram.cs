@@ -98,6 +98,18 @@ namespace HandiWine.Tests
 			Pump();
 		}
 
+		/// <summary>
+		/// Options > Communications, Start, and the messages once the button is back.
+		/// </summary>
+		public string RunStart()
+		{
+			Menu("mnuComms").PerformClick();
+			CButton btnStart = (CButton)Get(Panel("Comms"), "btnStart");
+			btnStart.PerformClick();
+			WaitFor(() => btnStart.Enabled, 60);
+			return ((TextBox)Get(Panel("Comms"), "txtMessage")).Text;
+		}
+
 		public MenuItem Menu(string sName)
 		{
 			return (MenuItem)Get(Form, sName);
