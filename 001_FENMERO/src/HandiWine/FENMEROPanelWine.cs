@@ -435,7 +435,7 @@ namespace HandiWine
 		/// <summary>
 		/// On any tab other than Details, the base focus handling is sent to the barcode search
 		/// box. On Reviews and Cellar the search fields are cleared first, and the earlier focus
-		/// control is restored afterwards.
+		/// control is restored afterwards. While the panel is not shown, the focused box takes it.
 		/// </summary>
 		protected override void int_SetFocusText(object sender, System.EventArgs e)
 		{
