@@ -159,6 +159,14 @@ namespace HandiWine.Tests
 				Assert.Equal("Australia", Detail("Country").SubItems[1].Text);
 				Assert.Equal("28.50", Detail("Retail").SubItems[1].Text);
 
+				// Down and Up move through the wine list and load the wine chosen.
+				TestProgram.Invoke(Wines, "OnKeyDown", new KeyEventArgs(Keys.Down));
+				TestProgram.Pump();
+				Assert.Equal(Wines.Items[1].ToString(), Detail("Label").SubItems[1].Text);
+				TestProgram.Invoke(Wines, "OnKeyDown", new KeyEventArgs(Keys.Up));
+				TestProgram.Pump();
+				Assert.Equal("Barossa Shiraz", Detail("Label").SubItems[1].Text);
+
 				// Text, then an int: the editor's value goes back into the list when another row is
 				// chosen, and Save writes the row.
 				Tap("Label");

@@ -464,6 +464,7 @@ namespace FENMERO
 			{
 				this.m_sTypedText = this.m_sTypedText.Substring(0, this.m_sTypedText.Length - 1);
 			}
+			base.OnKeyDown(e);
 		}
 
 		/// <summary>
