@@ -200,6 +200,20 @@ namespace HandiWine.Tests
 				Assert.Equal("Del", ((Button)Get("btnSaveDetails")).Text);
 				Click("btnSaveDetails");
 				Assert.Equal(0L, m_oProgram.Scalar("SELECT COUNT(*) FROM Wine WHERE id = 2000000000"));
+
+				// With "New" alone in the list (no bookmarks), the saved wine is selected as well.
+				TabControl tabWine = (TabControl)Get("tabControlWine");
+				tabWine.SelectedIndex = 0;
+				((RadioButton)Get("rdoBookmark")).PerformClick();
+				Click("btnSearch");
+				Assert.Equal(new string[] { "New" }, Texts(Wines));
+				tabWine.SelectedIndex = 1;
+				Tap("Label");
+				txtDetails.Text = "Harbour Fog Merlot";
+				Tap("Colour");
+				Click("btnSaveDetails");
+				Assert.Equal("Harbour Fog Merlot", Wines.Text);
+				Assert.Equal("Del", ((Button)Get("btnSaveDetails")).Text);
 			}
 		}
 		[Fact]

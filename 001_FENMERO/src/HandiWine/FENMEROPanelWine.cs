@@ -880,6 +880,8 @@ namespace HandiWine
 						if (oUpdated != null)
 						{
 							this.cboWines.Items.Insert(0, oUpdated);
+							// The insert may leave the index at 0, so it is cleared first to raise the change.
+							this.cboWines.SelectedIndex = -1;
 							this.cboWines.SelectedIndex = 0;
 						}
 					}
