@@ -81,6 +81,11 @@ namespace HandiWine.Tests
 				// A value that is not a number is shown as nought.
 				txtCases.FENMEROValue = "n/a";
 				Assert.Equal("0", txtCases.Text);
+				// With decimals the factor is ScaleFactor over the decimal multiplier, here 12 / 100.
+				txtCases.FENMEROFormat = "000.00";
+				txtCases.FENMEROValue = "30";
+				Assert.Equal("2.50", txtCases.Text);
+				Assert.Equal("0.3", txtCases.FENMEROValue);
 			}
 		}
 
@@ -114,6 +119,10 @@ namespace HandiWine.Tests
 				TestProgram.Invoke(txtName, "OnKeyUp", new KeyEventArgs(Keys.Z));
 				Assert.Equal("SHIRAZ", txtName.Text);
 				Assert.Equal(3, txtName.SelectionStart);
+				// Backspace on a selection deletes the selection alone.
+				txtName.Select(2, 2);
+				Type(txtName, "\b");
+				Assert.Equal("SHAZ", txtName.Text);
 			}
 		}
 
@@ -146,6 +155,9 @@ namespace HandiWine.Tests
 				txtFixed.Text = "Fixed";
 				txtFixed.ReadOnly = true;
 				txtFixed.ContextMenu.MenuItems[2].PerformClick();
+				Assert.Equal("Fixed", txtFixed.Text);
+				txtFixed.Select(0, 3);
+				txtFixed.ContextMenu.MenuItems[1].PerformClick();
 				Assert.Equal("Fixed", txtFixed.Text);
 			}
 		}

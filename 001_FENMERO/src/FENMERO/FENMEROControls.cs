@@ -86,8 +86,8 @@ namespace FENMERO
 				if (bNumeric && lScaleFactor != 0)
 				{
 					// The shown number is multiplied by ScaleFactor divided by the decimal
-					// multiplier; both are long, so the division is integer division.
-					double d = System.Convert.ToDouble(str) * (lScaleFactor / lDecimalMultiplier);
+					// multiplier, in floating point so a factor below one is kept.
+					double d = System.Convert.ToDouble(str) * lScaleFactor / lDecimalMultiplier;
 					str = System.Convert.ToString(d);
 				}
 				return str;
@@ -101,7 +101,7 @@ namespace FENMERO
 					{
 						// Setting the value does the reverse division; input that does not convert
 						// leaves the string unchanged.
-						long l = System.Convert.ToInt64(str) / (lScaleFactor / lDecimalMultiplier);
+						long l = System.Convert.ToInt64(str) * lDecimalMultiplier / lScaleFactor;
 						str = System.Convert.ToString(l);
 					}
 					catch {}
@@ -453,6 +453,7 @@ namespace FENMERO
 							// backspace on selection just deletes the selection
 							iPos = DeleteSelection(ref sText, false);
 						}
+						else
 							// do normal backspace on single character
 							iPos = DeleteSingleChar(ref sText, iPos, sText.Length, true); 
 						this.Text = sText;
@@ -854,10 +855,13 @@ namespace FENMERO
 				{
 					// The clipboard is a static string shared by every instance, not the system
 					// clipboard.
-					sClipboard = this.SelectedText;
-					sTemp = this.Text;
-					DeleteSelection(ref sTemp, false);
-					this.FENMEROValue = sTemp;
+					if (!this.ReadOnly)
+					{
+						sClipboard = this.SelectedText;
+						sTemp = this.Text;
+						DeleteSelection(ref sTemp, false);
+						this.FENMEROValue = sTemp;
+					}
 					break;
 				}
 				case "Copy":
