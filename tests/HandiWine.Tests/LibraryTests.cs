@@ -232,6 +232,11 @@ namespace HandiWine.Tests
 			TestProgram.Invoke(oNumbers, "Add", 1.5, "a");
 			Assert.Equal("a", TestProgram.Invoke(oNumbers, "GetByIndex", 0));
 			Assert.Throws<TargetInvocationException>(() => TestProgram.Invoke(oNumbers, "Add", "c", "c"));
+			// Int and double keys share the numeric type and sort together.
+			TestProgram.Invoke(oNumbers, "Add", 2, "two");
+			TestProgram.Invoke(oNumbers, "Add", 1, "one");
+			Assert.Equal("one", TestProgram.Invoke(oNumbers, "GetByIndex", 0));
+			Assert.Equal("two", TestProgram.Invoke(oNumbers, "GetByIndex", 2));
 		}
 
 		[Fact]

@@ -100,7 +100,7 @@ public void Add ( double dKey , object oItem )
         {
             iPos = iStart + (( iEnd - iStart ) / 2 );
 
-            double dValue = (double)oIndex[iPos] ;
+            double dValue = Convert.ToDouble( oIndex[iPos] ) ;
             int iResult = dValue.CompareTo( dKey ) ;
 
             if( iResult == 0)
@@ -143,8 +143,9 @@ public void Add ( int iKey , object oItem )
         {
             iPos = iStart + (( iEnd - iStart ) / 2 );
 
-            int iValue = (int)oIndex[iPos] ;
-            int iResult = iValue.CompareTo( iKey ) ;
+            // Keys of type code 2 may be int or double, so they are compared as double.
+            double dValue = Convert.ToDouble( oIndex[iPos] ) ;
+            int iResult = dValue.CompareTo( iKey ) ;
 
             if( iResult == 0)
             {	// found match
