@@ -83,6 +83,10 @@ namespace System.RAS {
             {
                 rasstatus = UnMarshalRasGetConnectStatusParameters( pStats);
             }
+            else
+            {
+                System.UnmanagedMemory.Memory.FreeHLocal(pStats);
+            }
         }
         else
         {
@@ -211,6 +215,10 @@ namespace System.RAS {
         {
             sEntries = UnMarshalRasEnumEntriesParameters(lpParam , UnMarshalInt (lpEntries ) );
             
+        }
+        else
+        {
+            System.UnmanagedMemory.Memory.FreeHLocal(lpEntries);
         }
         
         System.UnmanagedMemory.Memory.FreeHLocal(lpSize);
@@ -342,9 +350,9 @@ namespace System.RAS {
 #endregion
     #region public void Close()
     /// <summary>
-    /// The wireless entry disables the card, and any other entry hangs up the handle if one is
-    /// held. The entry name is always cleared, so a later Status without a handle reports
-    /// Disconnected.
+    /// The wireless entry disables the card, and a dial handle still held, even from before a
+    /// wireless Open, is hung up. The entry name is always cleared, so a later Status without a
+    /// handle reports Disconnected.
     /// </summary>
     public void Close()
     {
@@ -352,13 +360,10 @@ namespace System.RAS {
         {
             CardDetectDisable();
         }
-        else
+        if( pRasConn != IntPtr.Zero)
         {
-            if( pRasConn != IntPtr.Zero)
-            {
-                WinAPI.RasHangUp ( pRasConn ) ;
-                pRasConn = IntPtr.Zero ;
-            }
+            WinAPI.RasHangUp ( pRasConn ) ;
+            pRasConn = IntPtr.Zero ;
         }
         sEntryName = "";
     }
@@ -901,8 +906,8 @@ namespace System.RAS {
             System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
 
             lpEntry = new IntPtr(lpMemory.ToInt32() + 304);
-            // sNetwork still holds the phone number, so the same text is written again at this
-            // offset.
+            // The callback number is left empty.
+            sNetwork = "".ToCharArray();
             System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
 
             lpEntry = new IntPtr(lpMemory.ToInt32() + 402);
