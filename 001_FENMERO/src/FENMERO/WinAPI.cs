@@ -303,8 +303,11 @@ namespace FENMERO
         [DllImport("coredll.dll", SetLastError=true)]
         public static extern int SetSystemTime( SystemTime lParam );
 
+        /// <summary>
+        /// SystemTime is a class, so it is passed without ref to hand over a pointer to its fields.
+        /// </summary>
         [DllImport("coredll.dll", SetLastError = true)]
-        public static extern int GetLocalTime(ref SystemTime lParam);
+        public static extern int GetLocalTime([Out] SystemTime lParam);
 
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern int SetLocalTime(SystemTime lParam);
@@ -337,6 +340,7 @@ namespace FENMERO
         /// Field order and short widths follow the native SYSTEMTIME layout, which the marshaller
         /// relies on when passing this class.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         public class SystemTime 
         {
             public short Year;
