@@ -31,6 +31,13 @@ namespace HandiWine.Tests
 				Assert.Equal("168 104 102 122 121 122", WineLayout(oWine));
 				FENMEROTextBox.InputPanel.Enabled = false;
 				Assert.Equal("248 184 182 202 201 202", WineLayout(oWine));
+
+				// A window built after the first, which is then closed, hears the input panel too.
+				Form oFirst = oProgram.Form;
+				oProgram.Show();
+				oFirst.Close();
+				FENMEROTextBox.InputPanel.Enabled = true;
+				Assert.Equal("168 104 102 122 121 122", WineLayout(oProgram.Panel("Wine")));
 			}
 		}
 

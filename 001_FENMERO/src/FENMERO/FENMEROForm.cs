@@ -21,12 +21,18 @@ namespace FENMERO
             this.WindowState = FormWindowState.Maximized;
             if(FENMEROTextBox.InputPanel == null)
             {
-                // The input panel is shared through a static field and its handler is added only
-                // by the first form built.
+                // The input panel is shared through a static field; each form adds its handler
+                // and removes it when closed.
                 FENMEROTextBox.InputPanel = new Microsoft.WindowsCE.Forms.InputPanel();
-                FENMEROTextBox.InputPanel.EnabledChanged += new EventHandler(InputPanel_EnabledChanged);
             }
+            FENMEROTextBox.InputPanel.EnabledChanged += new EventHandler(InputPanel_EnabledChanged);
             this.Activated += new EventHandler(FENMEROForm_Activated);
+            this.Closed += new EventHandler(FENMEROForm_Closed);
+        }
+
+        private void FENMEROForm_Closed(object sender, EventArgs e)
+        {
+            FENMEROTextBox.InputPanel.EnabledChanged -= new EventHandler(InputPanel_EnabledChanged);
         }
 
         protected FENMEROPanel GetPanel(string sPanelName)
