@@ -51,6 +51,10 @@ namespace HandiWine.Tests
 				Assert.Equal("Barossa", oTable.Find("id_country", "1", oTable.Row)["name"]);
 				Assert.Null(oTable.Find("id_country", 1, oTable.Row));
 				Assert.Equal(0, new CachedTable(oProgram.Connection, "NoSuchTable").RecordCount);
+				// A combo box with nothing listed yet is left without a selection.
+				FENMEROCachedTableComboBox cboRegion = new FENMEROCachedTableComboBox();
+				cboRegion.Load(false, 2);
+				Assert.Null(cboRegion.SelectedItem);
 			}
 		}
 

@@ -206,7 +206,7 @@ namespace FENMERO
 					this.SelectData(this.m_oDataToSelect);
 				}
 
-				if (this.SelectedItem == null && this.m_oDataToSelect != null)
+				if (this.Items.Count > 0 && this.SelectedItem == null && this.m_oDataToSelect != null)
 				{
 					// Falls back to the first item when the wanted value is not in the list.
 					this.SelectedIndex = 0;
