@@ -15,6 +15,7 @@ namespace FENMERO
 		protected Queue m_oItemQueue = new Queue();
         protected Thread m_oOwnerThread;
 		private System.Threading.Timer m_oInsertTimer = null;
+		private bool m_bTimerBatch = false;
 
 		private EventHandler myListInsert    = null;
         private EventHandler myClearItems    = null;
@@ -102,10 +103,11 @@ namespace FENMERO
 			
 			if (bInsertNow == true)
 			{
-				if (this.m_oInsertTimer != null)
+				// The timer's own callback may take it at the same time, so it is taken once.
+				System.Threading.Timer oTimer = Interlocked.Exchange(ref this.m_oInsertTimer, null);
+				if (oTimer != null)
 				{
-					this.m_oInsertTimer.Dispose();
-					this.m_oInsertTimer = null;
+					oTimer.Dispose();
 				}
 
 				// Any pending timer is dropped first so the flush is not duplicated.
@@ -327,20 +329,24 @@ namespace FENMERO
 					this.Visible = false;
 				}
 
-				if (this.m_bClearOnReload == true)
+				// A fill flushed by the timer clears the list only before its first batch.
+				if (this.m_bClearOnReload == true && !this.m_bTimerBatch)
 				{
 					this.Items.Clear();
 				}
+				this.m_bTimerBatch = this.m_oInsertTimer != null;
 
 				// The queue is locked per item, so producers can keep adding while this drains.
+				// A Clear on another thread may empty it between the count and the lock.
 				while (this.m_oItemQueue.Count > 0)
 				{
                     object oItem;
 					lock(this.m_oItemQueue)
 					{
-						oItem = this.m_oItemQueue.Dequeue();
+						oItem = this.m_oItemQueue.Count > 0 ? this.m_oItemQueue.Dequeue() : null;
 					}
-					this.Items.Add(oItem);
+					if (oItem != null)
+						this.Items.Add(oItem);
 				}
 
 				if (bVisible == true)
@@ -358,8 +364,12 @@ namespace FENMERO
 		{
 			if (this.m_oItemQueue.Count == 0)
 			{
-				this.m_oInsertTimer.Dispose();
-				this.m_oInsertTimer = null;
+				System.Threading.Timer oTimer = Interlocked.Exchange(ref this.m_oInsertTimer, null);
+				if (oTimer != null)
+				{
+					oTimer.Dispose();
+				}
+				this.m_bTimerBatch = false;
 				return;
 			}
 			MyListInsertInvoke();
