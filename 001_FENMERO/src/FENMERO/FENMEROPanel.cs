@@ -206,6 +206,13 @@ namespace FENMERO
 			// the MouseUp handler from being attached a second time.
 			if (m_oKBControl != oControl)
 			{
+				// A keyboard still up for another panel is first hidden by that panel, which
+				// removes its handler and hands its control back.
+				if (m_oKBPanel != null && m_oKBPanel.Visible && m_oKBOwner != this)
+				{
+					m_oKBOwner.HideKeyboard(DialogResult.Cancel);
+				}
+				m_oKBOwner = this;
 				if (m_oKBPanel == null)
 				{
 					// The keyboard panel, label and picture are static and built only once. All
@@ -226,8 +233,9 @@ namespace FENMERO
 				{
 					m_oKBOnEnterKey = new EventHandler(FENMEROPanel_KBOnEnterKey);
 				}
-				// This is balanced by the removal in HideKeyboard. If the keyboard is shown twice
-				// for different controls without a hide in between, the handler is attached twice.
+				// This is balanced by the removal in HideKeyboard. A show for another control
+				// without a hide in between first removes the handler, so it is attached once.
+				m_oKBPicture.MouseUp -=new MouseEventHandler(m_oKBPicture_MouseUp);
 				m_oKBPicture.MouseUp +=new MouseEventHandler(m_oKBPicture_MouseUp);
 				m_oKBPanel.Parent = this;
 				// Any control still hosted from an earlier show is put back before the new one is
@@ -460,7 +468,11 @@ namespace FENMERO
 			if (m_oTableCache[sKey] == null)
 			{
 				t = new CachedTable(m_oConnection,sKey);
-				m_oTableCache.Add(sKey,t);
+				// A table whose load failed is not kept, so the next call reads it again.
+				if (t.Loaded)
+				{
+					m_oTableCache.Add(sKey,t);
+				}
 			}
 			else
 			{
@@ -525,7 +537,13 @@ namespace FENMERO
 						Bitmap bmp = new Bitmap(oBitmapStream);
 					if ( bmp != null )
 					{
+						// The picture it replaces is freed.
+						Image oOldImage = oPictureControl.Image;
 						oPictureControl.Image = bmp;
+						if (oOldImage != null)
+						{
+							oOldImage.Dispose();
+						}
 						bRet = true;
 					}
 				}
@@ -550,24 +568,24 @@ namespace FENMERO
 				m_oScanner = new BarcodeScanner();
 				m_oScanner.OnScan +=new BarcodeScanner.ScannerEvent(m_oScanner_OnScan);
 			}
-			// The menu check mark is toggled before opening, so it shows the chosen state even if
-			// opening throws.
+			// The menu check mark is toggled before opening, and cleared again if the scanner
+			// cannot be opened.
 			bool bChecked = !m_mnuToolsScanner.Checked;
 			m_mnuToolsScanner.Checked = bChecked;
 			if (bChecked)
 			{
 				try
 				{
-					// If the first Open fails, the scanner is closed and opened once more. The
-					// result of the second try is not checked.
+					// If the first Open fails, the scanner is closed and opened once more.
 					if ( !m_oScanner.Open() )
 					{
 						m_oScanner.Close();
-						m_oScanner.Open();
+						m_mnuToolsScanner.Checked = m_oScanner.Open();
 					}
 				}
 				catch
 				{
+					m_mnuToolsScanner.Checked = false;
 				}
 			}
 			else
@@ -651,14 +669,16 @@ namespace FENMERO
 			if (m_oKBControl != null)
 			{
 				m_oKBControl.Bounds = m_oKBControlPrevBounds;
-				// The combo box keeps its OnEnterKey subscription after restore. Only text boxes
-				// are unsubscribed here.
 				m_oKBControl.Parent = m_oKBControlPrevParent;
 				if (m_oKBControl is FENMEROTextBox)
 				{
 					FENMEROTextBox tb = (FENMEROTextBox)m_oKBControl;
 					tb.OnEnterKey -= m_oKBOnEnterKey;
 					tb.KeyboardButton = m_bKBPrevKeyboardButton;
+				}
+				else if (m_oKBControl is FENMEROComboBox)
+				{
+					((FENMEROComboBox)m_oKBControl).OnEnterKey -= m_oKBOnEnterKey;
 				}
 				// Focus returns to the restored control before the reference is cleared.
 				m_oKBControl.Focus();
@@ -823,6 +843,7 @@ namespace FENMERO
 		static private FENMEROPanelKeyboardState	m_eKBState = FENMEROPanelKeyboardState.eAbc;
 		static protected Panel			m_oKBPanel = null;
 		static protected PictureBox		m_oKBPicture = null;
+		static private FENMEROPanel		m_oKBOwner = null;
 		static protected Label			m_oKBLabel = null;
 		//Barcode members
 		private String					int_sFocusText = "";		//Must be member...or GC gets it
@@ -934,6 +955,8 @@ namespace FENMERO
 		private SqlCeConnection		m_oConnection;
 		//Public static sorting to avoid rewriting all field names to append sort
 		public static String		CachedTableSortField = "";
+		//Set once every row has been read
+		public bool					Loaded = false;
 		//Constructor
 		public CachedTable(SqlCeConnection oConnection, String sTableName)
 		{
@@ -1032,7 +1055,7 @@ namespace FENMERO
 			}
 			SqlCeDataReader oReader = null;
 			// Any load error is swallowed and leaves the table with the rows read so far, possibly
-			// none.
+			// none, and not Loaded.
 			try
 			{
 				oReader = oCmd.ExecuteReader();
@@ -1040,6 +1063,7 @@ namespace FENMERO
 				{
 					m_oRecords.Add(new CachedRecord(oReader));
 				}
+				Loaded = true;
 			}
 			catch (SqlCeException)
 			{
