@@ -209,6 +209,7 @@ namespace FENMERO
                 {
                     // If a click handler changed BitmapName, its new image is loaded instead of
                     // restoring the old one.
+                    Image oDownImage = pictureBox.Image;
                     if (sBitmapSave == sBitmapName)
                     {
                         pictureBox.Image = oOldImage;
@@ -216,6 +217,15 @@ namespace FENMERO
                     else
                     {
                         LoadBitmap(sBitmapName);
+                    }
+                    // The images taken off the box are freed.
+                    if (oDownImage != pictureBox.Image)
+                    {
+                        oDownImage.Dispose();
+                    }
+                    if (oOldImage != pictureBox.Image && oOldImage != oDownImage)
+                    {
+                        oOldImage.Dispose();
                     }
                 }
             }
