@@ -481,7 +481,7 @@ namespace HandiWine
 				lstWineDetails.Size = new System.Drawing.Size(235,102);
 				tabWineReviews.Size = new System.Drawing.Size(240, 148);
 				txtWineReviews.Size = new System.Drawing.Size(233,122);
-				tabWineCellar.Size = new System.Drawing.Size(240, 14);
+				tabWineCellar.Size = new System.Drawing.Size(240, 148);
 				tabCellar.Size = new System.Drawing.Size(240, 148);
 				tabCellarDetails.Size = new System.Drawing.Size(240, 101);
 				tabCellarSummary.Size = new System.Drawing.Size(240, 101);
@@ -514,9 +514,13 @@ namespace HandiWine
 		{
 			if (Thread.CurrentThread != m_oOwnerThread)
 			{
-				m_oSender = sender;
-				m_oData = data;
-				this.Invoke(new EventHandler(int_DatabaseChanged));
+				// One change at a time, so the fields hold its arguments until it is handled.
+				lock (typeof(FENMEROPanelWine))
+				{
+					m_oSender = sender;
+					m_oData = data;
+					this.Invoke(new EventHandler(int_DatabaseChanged));
+				}
 			}
 			else
 			{
@@ -1178,7 +1182,7 @@ namespace HandiWine
 					this.txtWineCellarLocation.Text.Replace("'","''"),
 					this.txtWineCellarPurchase.Text,
 					this.dtWineCellarDate.Value,DateTime.Now,
-					this.txtWineCellarComments.Text.Trim().Replace("'",""));
+					this.txtWineCellarComments.Text.Trim().Replace("'","''"));
 				bReload = true;
 			}
 			this.btnCellarSave.Enabled = false;
@@ -1797,7 +1801,7 @@ namespace HandiWine
 						{
 							string sPrice = oReader.GetValue(2).ToString();
 							fTotalValue += Convert.ToDecimal(sPrice);
-							oItem.SubItems.Add(String.Format("{0:0.00}",sPrice));
+							oItem.SubItems.Add(String.Format("{0:0.00}",Convert.ToDecimal(sPrice)));
 						}
 						lstCellarSummary.AddViewItem(oItem, false);
 						if (iId != m_iCellarSummaryId)
@@ -2417,9 +2421,9 @@ namespace HandiWine
 			int iUserId = 2000000000;
 			if (!(oResult is DBNull))
 			{
-				// MAX(id) is read back as a long here, so the cast to long has to match what the
-				// provider returns.
-				long lUserId = (long)oResult;
+				// MAX(id) over an INT column may come back as an int or a long, so it is
+				// converted rather than cast.
+				long lUserId = Convert.ToInt64(oResult);
 				if (lUserId >= 2000000000)
 					iUserId = (int)lUserId + 1;
 			}
