@@ -320,8 +320,7 @@ namespace CalibCs {
 		/// <param name="dwMode">関数に対するモードにより、以下のようにマップ配列をセットします。</param>
 		public static int OBROpen(IntPtr apHwnd, uint dwMode) {
 			// The result starts at 0, which is also OBR_OK. If the call throws, the caller gets
-			// the success value back, and only the message box shows that the call did not
-			// complete.
+			// OBR_NG back once the message box is dismissed.
 			int iRet = 0;
 			try {
 				iRet = LCUDRV.OBROpen(apHwnd, dwMode);
@@ -330,6 +329,7 @@ namespace CalibCs {
 				// it. A failing call made from a loop or a timer therefore stalls that loop, and
 				// calls from a non-UI thread show an unowned box.
 				MessageBox.Show(exobj.ToString(), "Info OBROpen()");
+				iRet = unchecked((int)OBR_NG);
 			}
 			return iRet;
 		}
@@ -337,12 +337,13 @@ namespace CalibCs {
 		/// ﾘｰﾀﾞをクローズします。
 		/// </summary>
 		public static int OBRClose() {
-			// As in every wrapper here, 0 is returned both on OBR_OK and after a caught exception.
+			// The driver's status is returned as is, and OBR_NG after a caught exception.
 			int iRet = 0;
 			try {
 				iRet = LCUDRV.OBRClose();
 			} catch (Exception exobj) {
 				MessageBox.Show(exobj.ToString(), "Info OBRClose()");
+				iRet = unchecked((int)OBR_NG);
 			}
 			return iRet;
 		}
