@@ -374,6 +374,7 @@ namespace CalibCs {
 				iRet = LCUDRV.OBRGets(buff, ref  dwRcd, ref  lengs);
 			} catch (Exception exobj) {
 				MessageBox.Show(exobj.ToString(), "Info OBRGets()");
+				iRet = unchecked((int)OBR_NG);
 			}
 			return iRet;
 		}
