@@ -171,7 +171,7 @@ namespace FENMERO
                         dwData = 0;
                         iret = LCUDRVCs.OBRGets(szScanValue, ref dwCodeType, ref dwData);
                         // With no subscriber the scan is still read from the driver but discarded.
-                        if (m_oOnScan != null)
+                        if (iret == 0 && m_oOnScan != null)
                         {
                             string sBarcode;
                             // The length from the driver counts one trailing byte that is dropped,
