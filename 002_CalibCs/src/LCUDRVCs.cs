@@ -424,6 +424,7 @@ namespace CalibCs {
 				inCall.arrayToMtbl(mod_buf, ref modtbl);
 			} catch (Exception exobj) {
 				MessageBox.Show(exobj.ToString(), "Info OBRGetScanningMode()");
+				iRet = unchecked((int)OBR_NG);
 			}
 			return iRet;
 		}
@@ -443,6 +444,7 @@ namespace CalibCs {
 				inCall.arrayToMtbl(mod_buf, ref modtbl);
 			} catch (Exception exobj) {
 				MessageBox.Show(exobj.ToString(), "Info OBRSetScanningMode()");
+				iRet = unchecked((int)OBR_NG);
 			}
 			return iRet;
 		}
