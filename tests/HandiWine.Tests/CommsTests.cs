@@ -76,6 +76,25 @@ namespace HandiWine.Tests
 		}
 
 		[Fact]
+		public void Start_WhenALaterTableFailsToApply_RequestsItAgain()
+		{
+			using (TestProgram oProgram = new TestProgram())
+			{
+				oProgram.Config["WSS"] = StartService(oProgram.Folder);
+				oProgram.Config["WSU"] = "tester";
+				Assert.EndsWith("Complete\r\n", oProgram.RunStart());
+
+				// Wine and Reviews come again, rows only; Reviews cannot be written.
+				oProgram.Config["TB0"] = "";
+				oProgram.Config["TB1"] = "";
+				oProgram.Exec("CREATE TRIGGER Full BEFORE UPDATE ON Reviews BEGIN SELECT RAISE(FAIL, 'database full'); END");
+				Assert.Contains("database full", oProgram.RunStart());
+				oProgram.Exec("DROP TRIGGER Full");
+				Assert.Contains("Processing Reviews", oProgram.RunStart());
+			}
+		}
+
+		[Fact]
 		public void Start_WithoutARegisteredName_AsksForTheSetup()
 		{
 			using (TestProgram oProgram = new TestProgram())

@@ -466,19 +466,19 @@ namespace HandiWine
 					
 					FENMERO.FENMEROPanel.m_oEventSync.RaiseEvent("DBChanged", this, oTableNode.Name);
 				}
-
-				// save the table update times
-				foreach (XmlAttribute oName in oDoc.DocumentElement.Attributes) 
-				{
-					// Every root attribute starting with "T" is saved as a config option,
-					// including the "zip" table markers. This runs after each table, so stored
-					// versions advance as tables are applied.
-					if (oName.Name.Substring(0, 1) == "T")
-					{
-						m_oConfig.Option(oName.Name, oName.InnerText);
-					}
-				} //foreach
 			} //for
+
+			// save the table update times
+			foreach (XmlAttribute oName in oDoc.DocumentElement.Attributes) 
+			{
+				// Every root attribute starting with "T" is saved as a config option,
+				// including the "zip" table markers. This runs once all tables are applied, so a
+				// table that fails to apply is requested again.
+				if (oName.Name.Substring(0, 1) == "T")
+				{
+					m_oConfig.Option(oName.Name, oName.InnerText);
+				}
+			} //foreach
 
 			return true;
 		}  //ProcessHostData
