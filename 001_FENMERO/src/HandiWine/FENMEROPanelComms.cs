@@ -233,6 +233,7 @@ namespace HandiWine
 			{
 				CommStatusText = "";
 				MessageText = err.Message;
+				btnStart.Enabled = true;
 			}
 		} //StartComms
 
@@ -286,8 +287,9 @@ namespace HandiWine
 				MessageText = err.Message;
 			}
 
-			// reset commbutton
-			btnStart.Enabled = bEnd;
+			// reset commbutton; a round that failed to start has already reset it
+			if(bEnd)
+				btnStart.Enabled = true;
 		} //GetDataEnd
 
 		private XmlDocument GetCommsDocument()
