@@ -136,7 +136,7 @@ namespace HandiWine
 				string sURL = m_oConfig["WSS"];
 
 				// check everything is setup
-				if(sURL != "" && m_oConfig["WSU"] == "")
+				if(sURL == "" || m_oConfig["WSU"] == "")
 				{
 					MessageText = "Invalid communications setup. Please use 'Options' 'Subscription Settings' to change settings or contact support@vendor.example for help.";
 					return gotit;
@@ -400,6 +400,8 @@ namespace HandiWine
 			}
 			catch (Exception) 
 			{
+				// the table's changes are not sent, so the upload time must not advance
+				sLastUploadTime = "";
 			}
 			finally 
 			{
@@ -408,6 +410,7 @@ namespace HandiWine
 					oReader.Close();
 					oReader.Dispose();
 				}
+				oCommand.Dispose();
 			}
 
 			// append table to document
