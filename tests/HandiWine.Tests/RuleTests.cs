@@ -17,7 +17,7 @@ namespace HandiWine.Tests
 	public class RuleTests
 	{
 		[Fact]
-		public void Config_WritesThroughToTheTable_CutsAndCleansValues_AndNullDeletes()
+		public void Config_WritesThroughToTheTable_CutsLongValues_AndNullDeletes()
 		{
 			using (TestProgram oProgram = new TestProgram(false))
 			{
@@ -29,7 +29,7 @@ namespace HandiWine.Tests
 
 				Config oReloaded = new Config();
 				oReloaded.Connection = oProgram.Connection;
-				Assert.Equal("O Neil", oReloaded["WSU"]);
+				Assert.Equal("O'Neil", oReloaded["WSU"]);
 				Assert.Equal(200, oReloaded["LONG"].Length);
 				Assert.Equal("", oReloaded["GONE"]);
 				Assert.Equal(0L, oProgram.Scalar("SELECT COUNT(*) FROM Config WHERE id = 'GONE'"));

@@ -79,6 +79,7 @@ namespace HandiWine
                 oCmd2.CommandText = "DELETE FROM Config WHERE Id = @id";
                 oCmd2.Parameters.AddWithValue("@id", sId);
                 oCmd2.ExecuteNonQuery();
+                oCmd2.Dispose();
                 return;
             }
 
@@ -88,8 +89,6 @@ namespace HandiWine
             {
                 sValue = sValue.Substring(0, 200);
             }
-            // Remove apostrophe
-            sValue = sValue.Replace("'", " ");
             // The cache decides between UPDATE and INSERT, so it must match the table.
             if (m_oOptions[sId] != null)
             {
@@ -106,6 +105,7 @@ namespace HandiWine
             oCmd.Parameters.AddWithValue("@id", sId);
             oCmd.Parameters.AddWithValue("@value", sValue);
             oCmd.ExecuteNonQuery();
+            oCmd.Dispose();
         }
 
         public string this[string sItem]
