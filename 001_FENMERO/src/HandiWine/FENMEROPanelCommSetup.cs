@@ -220,6 +220,8 @@ namespace HandiWine
             // visit appear.
             base.Activate();
 
+            // Filling and selecting here is no edit, so it does not enable the tick button.
+            cboRASEntry.SelectedIndexChanged -= new System.EventHandler(this.ConfigChanged);
             cboRASEntry.Items.Clear();
             // "None" is always the first item, standing for an empty stored connection name.
             cboRASEntry.Items.Add("None");
@@ -239,6 +241,7 @@ namespace HandiWine
                 cboRASEntry.SelectedItem = "None";
             else
                 cboRASEntry.SelectedItem = m_oConfig[cboRASEntry.Tag];
+            cboRASEntry.SelectedIndexChanged += new System.EventHandler(this.ConfigChanged);
             
             oRas = null;
 
