@@ -81,8 +81,9 @@ namespace HandiWine
                 // is never empty here.
                 lstSearchFields.Items[0].Selected = true;
             }
-            catch (SqlCeException)
+            catch (SqlCeException e)
             {
+                DebugMessage(oCommand.CommandText + " : " + e.Message + " : " + e.ToString());
             }
 
             if (oReader != null)
@@ -95,8 +96,8 @@ namespace HandiWine
         private void AddFieldName(string sFieldName)
         {
             bool bChecked = false;
-            // A field is ticked when its name followed by ";" appears in the saved list.
-            if (m_sSearchFields.IndexOf(sFieldName + ";") >= 0)
+            // A field is ticked when its whole name, ended by ";", appears in the saved list.
+            if ((";" + m_sSearchFields).IndexOf(";" + sFieldName + ";") >= 0)
                 bChecked = true;
 
             int iStart = 0;
