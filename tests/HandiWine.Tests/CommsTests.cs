@@ -72,19 +72,9 @@ namespace HandiWine.Tests
 				sLog = oProgram.RunStart();
 				Assert.Equal(1, Count(sLog, "Requesting Updates"));
 				Assert.EndsWith("Complete\r\n", sLog);
-			}
-		}
 
-		[Fact]
-		public void Start_WhenALaterTableFailsToApply_RequestsItAgain()
-		{
-			using (TestProgram oProgram = new TestProgram())
-			{
-				oProgram.Config["WSS"] = StartService(oProgram.Folder);
-				oProgram.Config["WSU"] = "tester";
-				Assert.EndsWith("Complete\r\n", oProgram.RunStart());
-
-				// Wine and Reviews come again, rows only; Reviews cannot be written.
+				// Wine and Reviews come again, rows only; Reviews cannot be written, so it is asked
+				// for again next time.
 				oProgram.Config["TB0"] = "";
 				oProgram.Config["TB1"] = "";
 				oProgram.Exec("CREATE TRIGGER Full BEFORE UPDATE ON Reviews BEGIN SELECT RAISE(FAIL, 'database full'); END");
