@@ -204,11 +204,11 @@ namespace System.RAS {
     {
         string[] sEntries = null;
 
-        // This size must equal the 960-byte block allocated by MarshallRasEnumEntriesParameters.
+        // This size must equal the 960-byte block allocated by MarshalRasEnumEntriesParameters.
         // Changing one without the other lets the call write past the block.
         IntPtr lpSize = MarshalInt(960) ;
         IntPtr lpEntries = MarshalInt(0);
-        IntPtr lpParam = MarshallRasEnumEntriesParameters( );
+        IntPtr lpParam = MarshalRasEnumEntriesParameters( );
         
         iLastError = WinAPI.RasEnumEntries( IntPtr.Zero , IntPtr.Zero , lpParam , lpSize , lpEntries );
         if (iLastError == 0)
@@ -277,7 +277,7 @@ namespace System.RAS {
             // one handle is held.
             Close();
 
-            IntPtr lpParam = MarshallRasDialParameters( sRasEntry, sUserName  , sPassword , sPhoneNumber );
+            IntPtr lpParam = MarshalRasDialParameters( sRasEntry, sUserName  , sPassword , sPhoneNumber );
 
             // No notifier is passed, so RasDial runs synchronously and returns only when the dial
             // has finished or failed.
@@ -313,9 +313,9 @@ namespace System.RAS {
         long lTime = 0;
         bool bResult = false;
         iLastError = 606 ;
-        bool bHaveIPAddress  = true ;
+        bool bWaiting  = true ;
 
-        while ( bHaveIPAddress == true && lTime < lMilliSeconds )
+        while ( bWaiting == true && lTime < lMilliSeconds )
         {
             System.Net.IPAddress[] IPS = System.Net.Dns.Resolve( System.Net.Dns.GetHostName() ).AddressList;
             foreach ( System.Net.IPAddress ip in IPS )
@@ -332,7 +332,7 @@ namespace System.RAS {
                 }
                 if( bMatch == false )
                 { // found a new IP address
-                    bHaveIPAddress = false;
+                    bWaiting = false;
                     bResult = true;
                     iLastError = 0 ;
                     break;
@@ -884,44 +884,43 @@ namespace System.RAS {
     }
 
     #endregion
-    #region Marshal fuctions
+    #region Marshal functions
     /// <summary>
     /// Builds a fixed 1464-byte block whose first int is its own size. Strings are copied as UTF-16
     /// characters at fixed byte offsets, with no terminator written. The caller frees the block.
     /// Zero is returned if allocation fails.
     /// </summary>
-    private IntPtr MarshallRasDialParameters( string sRasEntry , string sUserName , string sPassword , string sPhoneNumber )
+    private IntPtr MarshalRasDialParameters( string sRasEntry , string sUserName , string sPassword , string sPhoneNumber )
     {
         int iSize = 1464 ;
         IntPtr lpMemory = System.UnmanagedMemory.Memory.AllocHLocal(iSize);
         if (lpMemory != IntPtr.Zero)
         {
-            System.Runtime.InteropServices.Marshal.WriteInt32(lpMemory,1464);
-            IntPtr lpEntry = new IntPtr(lpMemory.ToInt32() + 4);
-            char [] sNetwork = sRasEntry.ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            System.Runtime.InteropServices.Marshal.WriteInt32(lpMemory,iSize);
+            IntPtr lpField = new IntPtr(lpMemory.ToInt32() + 4);
+            char [] sField = sRasEntry.ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
 
-            lpEntry = new IntPtr(lpMemory.ToInt32() + 46);
-            sNetwork = sPhoneNumber.ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            lpField = new IntPtr(lpMemory.ToInt32() + 46);
+            sField = sPhoneNumber.ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
 
-            lpEntry = new IntPtr(lpMemory.ToInt32() + 304);
+            lpField = new IntPtr(lpMemory.ToInt32() + 304);
             // The callback number is left empty.
-            sNetwork = "".ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            sField = "".ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
 
-            lpEntry = new IntPtr(lpMemory.ToInt32() + 402);
-            sNetwork = sUserName.ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            lpField = new IntPtr(lpMemory.ToInt32() + 402);
+            sField = sUserName.ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
 
-            lpEntry = new IntPtr(lpMemory.ToInt32() + 916);
-            sNetwork = sPassword.ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            lpField = new IntPtr(lpMemory.ToInt32() + 916);
+            sField = sPassword.ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
 
-            string sEmpty = "" ;
-            lpEntry = new IntPtr(lpMemory.ToInt32() + 1430);
-            sNetwork = sEmpty.ToCharArray();
-            System.Runtime.InteropServices.Marshal.Copy ( sNetwork , 0, lpEntry , sNetwork.Length) ;
+            lpField = new IntPtr(lpMemory.ToInt32() + 1430);
+            sField = "".ToCharArray();
+            System.Runtime.InteropServices.Marshal.Copy ( sField , 0, lpField , sField.Length) ;
         }
         return lpMemory ;
     }
@@ -930,7 +929,7 @@ namespace System.RAS {
     /// The first int, 48, is the per-entry size. UnMarshalRasEnumEntriesParameters steps by the
     /// same 48 bytes, so the two values must stay equal.
     /// </summary>
-    private IntPtr MarshallRasEnumEntriesParameters(  )
+    private IntPtr MarshalRasEnumEntriesParameters(  )
     {
         int iSize = 960 ;
         IntPtr lpMemory = System.UnmanagedMemory.Memory.AllocHLocal(iSize);
@@ -997,12 +996,12 @@ namespace System.RAS {
         // The bound i < sEntries.Length caps the output at 20 names, whatever count RAS returns.
         for( int i = iStart ; i < iEntries + iStart && i < sEntries.Length ; i++ )
         {
-            string sEntryName;
-            sEntryName = System.Runtime.InteropServices.Marshal.PtrToStringUni( lpEntry  );
+            string sName;
+            sName = System.Runtime.InteropServices.Marshal.PtrToStringUni( lpEntry  );
             // An empty name leaves its slot null and does not advance the pointer.
-            if( sEntryName != "" )
+            if( sName != "" )
             {
-                sEntries[i] = sEntryName ;
+                sEntries[i] = sName ;
                 lpEntry = new IntPtr(lpEntry.ToInt32() + 48);
             }
         }
