@@ -305,7 +305,7 @@ namespace FENMERO
 				DoEnterKey();
 				e.Handled = true;
 			}
-			else if (e.KeyChar == (char)8 || sFormat.Length > 0)
+			else if (e.KeyChar == '\b' || sFormat.Length > 0)
 			{
 				iPos = ProcessChar(e.KeyChar);
 				e.Handled = true;
@@ -435,7 +435,7 @@ namespace FENMERO
 			int iLastLength = sText.Length;
 
 			// Backspace on text that equals the empty formatted mask clears the field completely.
-			if (cKey == (char)8) // backspace
+			if (cKey == '\b') // backspace
 			{
 				if (!this.ReadOnly)
 				{
@@ -666,7 +666,7 @@ namespace FENMERO
 					sValue += sText[i];
 				}
 			}
-			return sValue.TrimEnd(new char[0]);
+			return sValue.TrimEnd();
 		}
 
 		private int FormatNumericText(ref string sText, bool bFormatted, int iPos)
@@ -758,7 +758,7 @@ namespace FENMERO
 			{
 				iLastValid ++;
 			}
-			sText = sValue.TrimEnd(new char[0]);
+			sText = sValue.TrimEnd();
 			// The caret is moved past any literal characters that follow, so the next keystroke
 			// lands on a data slot.
 			while (iLastValid < sText.Length && sFormat[iLastValid] != cAlpha && sFormat[iLastValid] != cNumber)
@@ -1025,7 +1025,7 @@ namespace FENMERO
 						// shown while the background query runs.
 						Clear();
 					}
-					ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(int_Load), m_iQueryId);
+					ThreadPool.QueueUserWorkItem(new WaitCallback(int_Load), m_iQueryId);
 				}
 			}
 			else
@@ -1049,7 +1049,7 @@ namespace FENMERO
 		}
 
 		// private
-		private void int_Load(object oId)	// int_Load with id
+		private void int_Load(object oId)
 		{
 			int iQueryId = Convert.ToInt32(oId);
 			// The id is checked again at each step because a newer Load may start while this one
@@ -1117,8 +1117,7 @@ namespace FENMERO
 
 						Monitor.Exit(m_oItemQueue);
 
-						// A null item with true is passed after the rows are added; the same
-						// AddItem call is used with false, false for each row.
+						// A null item with bInsertNow set flushes the queued rows into the list.
 						AddItem(null, true);
 					}
 				}

@@ -41,8 +41,8 @@ namespace FENMERO
 		}
 
 		/// <summary>
-		/// A null item only flushes the queue. No caller asks for bSetInsertTimer's delayed flush, so
-		/// the queue waits for a call with bInsertNow.
+		/// A null item only flushes the queue. bSetInsertTimer is not acted on: queued items wait
+		/// for a call with bInsertNow.
 		/// </summary>
 		public void AddViewItem(ListViewItem oItem, bool bInsertNow, bool bSetInsertTimer)
 		{
