@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Net.Sockets;
 using System.Threading;
 
 using System.Windows.Forms;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Net.Sockets;
 using System.Threading;
 
 using System.Windows.Forms;
@@ -103,6 +102,7 @@ namespace FENMERO
 			
 			if (bInsertNow == true)
 			{
+				// Any pending timer is dropped first so the flush is not duplicated.
 				// The timer's own callback may take it at the same time, so it is taken once.
 				System.Threading.Timer oTimer = Interlocked.Exchange(ref this.m_oInsertTimer, null);
 				if (oTimer != null)
@@ -110,7 +110,6 @@ namespace FENMERO
 					oTimer.Dispose();
 				}
 
-				// Any pending timer is dropped first so the flush is not duplicated.
 				MyListInsertInvoke();
 
 				return;
@@ -188,7 +187,7 @@ namespace FENMERO
 		public void KeyInput(char cKey)
 		{
 			// Only printable codes from space to 'z' are added to the type-ahead buffer.
-			if (cKey >= 32 && cKey <= 122)
+			if (cKey >= ' ' && cKey <= 'z')
 			{
 				this.m_sTypedText += cKey;
 				this.FindString(this.m_sTypedText);
@@ -448,12 +447,12 @@ namespace FENMERO
 
 		protected override void OnKeyPress(KeyPressEventArgs e)
 		{
-			if (e.KeyChar == 13)
+			if (e.KeyChar == '\r')
 			{
 				this.DoEnterKey();
 				e.Handled = true;
 			}
-			else if (e.KeyChar >= 32 && e.KeyChar <= 122)
+			else if (e.KeyChar >= ' ' && e.KeyChar <= 'z')
 			{
 				this.m_sTypedText += e.KeyChar;
 				this.FindString(this.m_sTypedText);
@@ -470,7 +469,7 @@ namespace FENMERO
 		/// </summary>
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
-			if (e.KeyValue == 8 && this.m_sTypedText.Length > 0)
+			if (e.KeyValue == (int) Keys.Back && this.m_sTypedText.Length > 0)
 			{
 				this.m_sTypedText = this.m_sTypedText.Substring(0, this.m_sTypedText.Length - 1);
 			}
