@@ -13,7 +13,7 @@ namespace FENMERO
 		/// <summary>
 		/// Raster operation for a plain copy of the source pixels in BitBlt.
 		/// </summary>
-		public const int SRCCOPY	                = 13369376;         /* dest = source                   */
+		public const int SRCCOPY	                = 0x00CC0020;       /* dest = source                   */
 
 		/// <summary>
 		/// Tells CreateDIBSection that the colour table holds RGB values, not palette indices.
@@ -294,11 +294,8 @@ namespace FENMERO
 			public int dwICC;
 		}
 
-        /// <summary>
-        /// Bound to the native GetSystemTime despite its managed name, so it reads the clock.
-        /// </summary>
         [DllImport("coredll.dll", EntryPoint = "GetSystemTime", SetLastError = true)]
-        public static extern int SetSystemTime( ref SystemTime lParam );
+        public static extern int GetSystemTime( ref SystemTime lParam );
 
         [DllImport("coredll.dll", SetLastError=true)]
         public static extern int SetSystemTime( SystemTime lParam );

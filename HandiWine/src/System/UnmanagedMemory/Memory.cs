@@ -33,10 +33,9 @@ namespace System.UnmanagedMemory
 
 		public static IntPtr AllocHLocal(int iBytes) 
 		{
-			uint tmp = Convert.ToUInt32(iBytes);
 			// Convert.ToUInt32 throws on a negative size rather than wrapping it to a huge
 			// request.
-			return   LocalAlloc( LPTR,tmp );
+			return   LocalAlloc( LPTR,Convert.ToUInt32(iBytes) );
 		}
 		public static void FreeHLocal(IntPtr hMem)
 		{
@@ -45,10 +44,9 @@ namespace System.UnmanagedMemory
 		}
 		public static IntPtr ReAllocHLocal(IntPtr hMem,IntPtr iBytes)
 		{
-			uint tmpSize=Convert.ToUInt32(iBytes.ToInt32());
 			// LMEM_MOVEABLE lets the block be relocated, so only the returned pointer is valid
 			// afterwards.
-			return LocalReAlloc (hMem,tmpSize ,LMEM_MOVEABLE);
+			return LocalReAlloc (hMem,Convert.ToUInt32(iBytes.ToInt32()) ,LMEM_MOVEABLE);
 		}
 
 		public static IntPtr StringToHLocalUni(string sSrc)
