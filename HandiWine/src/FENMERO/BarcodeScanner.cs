@@ -53,16 +53,16 @@ namespace FENMERO
             uint rc;
             m_sLastError = "";
             // Buffer mode is set before opening so the driver opens with it in effect.
-            LCUDRVCs.OBRChangeBuffMode(0);
+            LCUDRVCs.OBRChangeBuffMode(LCUDRVCs.OBR_BUFOBR);
             bScannerThreadContinue = true;
             rc = (uint)LCUDRVCs.OBROpen(new IntPtr(), 0);
             // This driver code is checked first so a trigger key failure gets its own message
             // instead of the generic one.
-            if (rc == 0xFFFF0705)
+            if (rc == LCUDRVCs.OBR_ERROR_HOTKEY)
             {
                 m_sLastError = "Trigger key registration failure";
             }
-            else if (rc != 0)
+            else if (rc != LCUDRVCs.OBR_OK)
             {
                 m_sLastError = "OBR driver open failure";
             }
@@ -115,26 +115,26 @@ namespace FENMERO
         /// <returns>Description</returns>
         public string BarcodeTypeName(uint dwCodeType)
         {
-            string barcode = "";
+            string sTypeName = "";
             // Type codes are single bits; a combined or unknown value returns an empty name and
             // sets LastError.
             switch (dwCodeType)
             {
-                case 1: barcode = "CODE 39"; break;
-                case 2: barcode = "NW_7"; break;
-                case 4: barcode = "WPCA"; break;
-                case 8: barcode = "WPC"; break;
-                case 16: barcode = "UPCA"; break;
-                case 32: barcode = "UPE"; break;
-                case 64: barcode = "IDF"; break;
-                case 128: barcode = "ITF"; break;
-                case 256: barcode = "CODE 93"; break;
-                case 512: barcode = "CODE 128"; break;
-                case 1024: barcode = "MSI"; break;
-                case 2048: barcode = "IATA"; break;
+                case LCUDRVCs.OBR_CD39: sTypeName = "CODE 39"; break;
+                case LCUDRVCs.OBR_NW_7: sTypeName = "NW_7"; break;
+                case LCUDRVCs.OBR_WPCA: sTypeName = "WPCA"; break;
+                case LCUDRVCs.OBR_WPC: sTypeName = "WPC"; break;
+                case LCUDRVCs.OBR_UPCA: sTypeName = "UPCA"; break;
+                case LCUDRVCs.OBR_UPE: sTypeName = "UPE"; break;
+                case LCUDRVCs.OBR_IDF: sTypeName = "IDF"; break;
+                case LCUDRVCs.OBR_ITF: sTypeName = "ITF"; break;
+                case LCUDRVCs.OBR_CD93: sTypeName = "CODE 93"; break;
+                case LCUDRVCs.OBR_CD128: sTypeName = "CODE 128"; break;
+                case LCUDRVCs.OBR_MSI: sTypeName = "MSI"; break;
+                case LCUDRVCs.OBR_IATA: sTypeName = "IATA"; break;
                 default: m_sLastError = "Unknown barcode type"; break;
             }
-            return barcode;
+            return sTypeName;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace FENMERO
                 Byte num = 0;
                 int iret = LCUDRVCs.OBRGetStat(ref dwData, ref num);
 
-			    if(iret == 0)
+			    if(iret == LCUDRVCs.OBR_OK)
                 {
                     // num is the count of waiting scans; data is read only when it is above zero.
                     if(num > 0)
@@ -171,7 +171,7 @@ namespace FENMERO
                         dwData = 0;
                         iret = LCUDRVCs.OBRGets(szScanValue, ref dwCodeType, ref dwData);
                         // With no subscriber the scan is still read from the driver but discarded.
-                        if (iret == 0 && m_oOnScan != null)
+                        if (iret == LCUDRVCs.OBR_OK && m_oOnScan != null)
                         {
                             string sBarcode;
                             // The length from the driver counts one trailing byte that is dropped,
@@ -179,7 +179,7 @@ namespace FENMERO
                             sBarcode = enc.GetString(szScanValue, 0, (int)dwData - 1);
 
                             // Remove '*' fronm CODE39
-                            if(dwCodeType == 1 &&
+                            if(dwCodeType == LCUDRVCs.OBR_CD39 &&
                                sBarcode[0] == '*')
                             {
                                 // Example "*ABC*": length 5, iEnd 3, Substring(1, 3) gives "ABC";
