@@ -181,8 +181,7 @@ namespace FENMERO
                 Focus();
                 if (Focused)
                 {
-                    System.EventArgs evArg = new System.EventArgs();
-                    this.OnClick(evArg);
+                    this.OnClick(new System.EventArgs());
                 }
             }
         }
@@ -193,8 +192,7 @@ namespace FENMERO
             {
                 // Show the Down Image
                 string sBitmapSave = sBitmapName;
-                Image oOldImage = null;
-                oOldImage = pictureBox.Image;
+                Image oOldImage = pictureBox.Image;
                 // The pressed image is the name with "d." in place of each "."; e.g. "ok.bmp"
                 // becomes "okd.bmp".
                 string sBitmapDown = sBitmapName.Replace(".", "d.");

@@ -73,31 +73,31 @@ namespace FENMERO
         protected virtual void ShowPanel(FENMEROPanel oPanelToShow)
         {
             ShowWait(true);
-            foreach (FENMEROPanel oForm in m_oPanels.Values)
+            foreach (FENMEROPanel oPanel in m_oPanels.Values)
             {
-                if (oForm == oPanelToShow)
+                if (oPanel == oPanelToShow)
                 {
-                    oForm.Visible = true;
+                    oPanel.Visible = true;
                     this.Text = m_sAppName;
 
-                    oForm.Activate();
-                    m_oCurrentPanel = oForm;
-                    oForm.SIPState = FENMEROTextBox.InputPanel.Enabled;
+                    oPanel.Activate();
+                    m_oCurrentPanel = oPanel;
+                    oPanel.SIPState = FENMEROTextBox.InputPanel.Enabled;
                 }
             }
 
             // Other panels are hidden only after the new one is shown, so the screen is never
             // empty.
-            foreach (FENMEROPanel oForm in m_oPanels.Values)
+            foreach (FENMEROPanel oPanel in m_oPanels.Values)
             {
-                if (oForm != oPanelToShow)
+                if (oPanel != oPanelToShow)
                 {
                     // Only panels that are active or visible get Deactivate, so hidden ones are
                     // not deactivated twice.
-                    if (oForm.Activated || oForm.Visible)
+                    if (oPanel.Activated || oPanel.Visible)
                     {
-                        oForm.Visible = false;
-                        oForm.Deactivate();
+                        oPanel.Visible = false;
+                        oPanel.Deactivate();
                     }
                 }
             }

@@ -28,7 +28,7 @@ namespace FENMERO
 		/// A single delegate instance is kept so the same object can be removed from OnEnterKey in
 		/// RestoreKBControl.
 		/// </summary>
-		protected EventHandler		m_oKBOnEnterKey = null;			//I know this looks weird but m_KBOnEnterKey must be stored
+		protected EventHandler		m_oKBOnEnterKey = null;			//I know this looks weird but m_oKBOnEnterKey must be stored
 		protected bool				m_bSIPState;					//so that the GC keeps it alive!
 
 
@@ -264,10 +264,10 @@ namespace FENMERO
 				}
 				else if (m_oKBControl is FENMEROComboBox)
 				{
-					FENMEROComboBox tb = (FENMEROComboBox)m_oKBControl;
+					FENMEROComboBox cb = (FENMEROComboBox)m_oKBControl;
 					{
-						lLabel = tb.Label;
-						tb.OnEnterKey +=m_oKBOnEnterKey;
+						lLabel = cb.Label;
+						cb.OnEnterKey +=m_oKBOnEnterKey;
 					}
 				}
 				if ( lLabel != null)
@@ -355,11 +355,11 @@ namespace FENMERO
 			{
 				if (m_oInputControl is FENMEROTextBox)
 				{
-					FENMEROTextBox fenmero = (FENMEROTextBox)m_oInputControl;
+					FENMEROTextBox tb = (FENMEROTextBox)m_oInputControl;
 					// The scanned value replaces the whole text, then the Enter action fires as if
 					// the user had pressed Enter.
-					fenmero.Text = int_sFocusText;
-					fenmero.DoEnterKey();					
+					tb.Text = int_sFocusText;
+					tb.DoEnterKey();					
 				}
 			}
 		}
@@ -419,7 +419,7 @@ namespace FENMERO
 					// Another thread may have added the same table while this one was reading, so
 					// the cache is checked again. The first entry stored wins.
 					Monitor.Enter(m_oSchemas);
-					obj = m_oSchemas[sTableName.ToUpper()];
+					obj = m_oSchemas[sKey];
 					if ( obj == null )
 					{
 						m_oSchemas.Add(sKey,tbSchema);
@@ -691,8 +691,7 @@ namespace FENMERO
 			// example a tap at (120,70) gives row 2 and column 3, so key 2*4+3 = 11.
 			int iRow = e.Y / 31;
 			int iCol = e.X / 57 + 1;
-			int iId = iRow * 4 + iCol;
-			return iId;
+			return iRow * 4 + iCol;
 		}
 		private void ChangeKBState(int iKeyId)
 		{
