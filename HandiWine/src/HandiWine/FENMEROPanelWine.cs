@@ -784,8 +784,6 @@ namespace HandiWine
 		{
 			if (this.lstWineDetails.SelectedIndices.Count > 0 && cboWines.SelectedItem != null)
 			{
-				FENMERO.FENMEROListViewItem oSelectedItem = (FENMERO.FENMEROListViewItem)this.lstWineDetails.Items[this.lstWineDetails.SelectedIndices[0]];
-				FENMERO.FENMEROComboBoxItem oComboItem = (FENMERO.FENMEROComboBoxItem)cboWines.SelectedItem;
 				m_bLoadingDetails = true;
 				this.UpdateWineDetail();
 				this.DisplaySelectedWineDetail();
@@ -825,7 +823,7 @@ namespace HandiWine
 			if (this.txtCboWineDetails.Text.Trim() != "")
 			{
 				int iSelStart = this.txtCboWineDetails.SelectionStart;
-				if (this.cboWineDetails.FindString(this.txtCboWineDetails.Text.TrimStart(new Char[0])))
+				if (this.cboWineDetails.FindString(this.txtCboWineDetails.Text.TrimStart()))
 				{
 					this.txtCboWineDetails.Text = this.cboWineDetails.Text;
 					this.txtCboWineDetails.SelectionStart = iSelStart;
@@ -905,9 +903,8 @@ namespace HandiWine
 				this.m_iCboWineReviewsIndex = this.cboWineReviews.SelectedIndex;
 
 				FENMERO.FENMEROComboBoxItem oComboBoxItem = (FENMERO.FENMEROComboBoxItem)cboWineReviews.SelectedItem;
-				string sCommand = "SELECT review_comments FROM Reviews WHERE id = " + Convert.ToInt32(oComboBoxItem.Data);
 				SqlCeCommand oCommand = this.m_oConnection.CreateCommand();
-				oCommand.CommandText = sCommand;
+				oCommand.CommandText = "SELECT review_comments FROM Reviews WHERE id = " + Convert.ToInt32(oComboBoxItem.Data);
 				SqlCeDataReader oReader = null;
 				try
 				{
@@ -1056,9 +1053,8 @@ namespace HandiWine
 				PromptSaveCellar();
 
 				FENMERO.FENMEROComboBoxItem oComboBoxItem = (FENMERO.FENMEROComboBoxItem)cboWineCellar.SelectedItem;
-				string sCommand = "SELECT quantity, location, date_time, purchase, comments FROM Cellar WHERE id = " + Convert.ToInt32(oComboBoxItem.Data);
 				SqlCeCommand oCommand = this.m_oConnection.CreateCommand();
-				oCommand.CommandText = sCommand;
+				oCommand.CommandText = "SELECT quantity, location, date_time, purchase, comments FROM Cellar WHERE id = " + Convert.ToInt32(oComboBoxItem.Data);
 				SqlCeDataReader oReader = null;
 				try
 				{
@@ -1395,9 +1391,9 @@ namespace HandiWine
 
 			pnlSearchControls.AutoScroll = true;
 
-			foreach (string ix in oIndexes.Keys)
+			foreach (string sIndexName in oIndexes.Keys)
 			{
-				oCommand.CommandText = "DROP INDEX Wine." + ix;
+				oCommand.CommandText = "DROP INDEX Wine." + sIndexName;
 				try
 				{
 					oCommand.ExecuteNonQuery();
@@ -1777,9 +1773,8 @@ namespace HandiWine
 					long iTotalQuantity = 0;
 					decimal fTotalValue = 0;
 					lstCellarSummary.AddViewItem(new ListViewItem("Calculating"),true);
-					string sSQL = "SELECT Variety.name, SUM(Cellar.quantity), SUM(Cellar.quantity * Cellar.purchase) FROM Wine INNER JOIN Cellar ON Wine.id = Cellar.id_wine LEFT JOIN Variety ON Variety.id = Wine.id_variety GROUP BY Variety.name";
 					oCommand = this.m_oConnection.CreateCommand();
-					oCommand.CommandText = sSQL;
+					oCommand.CommandText = "SELECT Variety.name, SUM(Cellar.quantity), SUM(Cellar.quantity * Cellar.purchase) FROM Wine INNER JOIN Cellar ON Wine.id = Cellar.id_wine LEFT JOIN Variety ON Variety.id = Wine.id_variety GROUP BY Variety.name";
 
 					oReader = oCommand.ExecuteReader();
 					while (oReader.Read())
@@ -2273,7 +2268,7 @@ namespace HandiWine
 				this.btnSaveDetails.Text = "Save";
 				btnSaveDetails.Enabled = true;
 				if (oSelectedItem.Tag == "barcode")
-					this.ValidateBarcode((string)sValue);
+					this.ValidateBarcode(sValue);
 			}
 		}
 
@@ -2285,7 +2280,6 @@ namespace HandiWine
 		private void DisplaySelectedWineDetail()
 		{
 			FENMERO.FENMEROListViewItem oSelectedItem = (FENMERO.FENMEROListViewItem)this.lstWineDetails.Items[this.lstWineDetails.SelectedIndices[0]];
-			FENMERO.FENMEROComboBoxItem oComboItem = (FENMERO.FENMEROComboBoxItem)cboWines.SelectedItem;
 			bool bTxtField = false;
 			bool bTxtAreaField = false;
 			bool bDateField = false;
@@ -2585,7 +2579,7 @@ namespace HandiWine
 		{
 			string sWineReviewText = "";
 			if (m_iCboWineReviewsIndex >= 0)
-				sWineReviewText = this.cboWineReviews[m_iCboWineReviewsIndex].ToString();
+				sWineReviewText = this.cboWineReviews[m_iCboWineReviewsIndex];
 			// Unassigned reviews never trigger the save prompt, because Save is enabled for them
 			// just by selecting them.
 			if (m_iCboWinesIndex >= 0 && btnReviewAddSave.Enabled && sWineReviewText.IndexOf(this.m_sReviewNoWine) < 0)
