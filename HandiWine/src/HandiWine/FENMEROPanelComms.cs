@@ -474,14 +474,14 @@ namespace HandiWine
 			} //for
 
 			// save the table update times
-			foreach (XmlAttribute oName in oDoc.DocumentElement.Attributes) 
+			foreach (XmlAttribute oAttribute in oDoc.DocumentElement.Attributes) 
 			{
 				// Every root attribute starting with "T" is saved as a config option,
 				// including the "zip" table markers. This runs once all tables are applied, so a
 				// table that fails to apply is requested again.
-				if (oName.Name.Substring(0, 1) == "T")
+				if (oAttribute.Name.Substring(0, 1) == "T")
 				{
-					m_oConfig.Option(oName.Name, oName.InnerText);
+					m_oConfig.Option(oAttribute.Name, oAttribute.InnerText);
 				}
 			} //foreach
 
@@ -629,25 +629,25 @@ namespace HandiWine
 		{
 			SqlCeCommand oStatement = this.m_oConnection.CreateCommand();
 			SqlCeCommand oDelete = this.m_oConnection.CreateCommand();
-			string oldDel = "";
-			string del = "";
-			string stmt = "";
+			string sBatchTable = "";
+			string sSep = "";
+			string sIdParams = "";
 			// need to update any existing bookmarks where wine is removed
 			foreach (XmlElement oRecord in oTable.ChildNodes) 
 			{
-				String newDel = oRecord.Attributes["id"].InnerText;
+				String sId = oRecord.Attributes["id"].InnerText;
 				String table = oRecord.Attributes["table"].InnerText;
 				// Records are batched by runs of the same table, and a batch is deleted when the
 				// table changes. The records must therefore arrive grouped by table, or one table
 				// gets several smaller deletes.
-				if (oldDel != table) 
+				if (sBatchTable != table) 
 				{
-					if (oldDel != "" && stmt != "") 
+					if (sBatchTable != "" && sIdParams != "") 
 					{
 						// Resetting the separator means the first id of a new batch gets no
 						// leading comma.
-						del = "";
-						oDelete.CommandText = "DELETE FROM " + QuoteName(oldDel) + " WHERE id IN (" + stmt + ")";
+						sSep = "";
+						oDelete.CommandText = "DELETE FROM " + QuoteName(sBatchTable) + " WHERE id IN (" + sIdParams + ")";
 						try
 						{
 							oDelete.ExecuteNonQuery();
@@ -657,20 +657,20 @@ namespace HandiWine
 							DebugMessage(oDelete.CommandText + " : " + err.Message + " : " + err.ToString());	
 						}
 						oDelete.Parameters.Clear();
-						stmt = "";
+						sIdParams = "";
 					}
-					oldDel = table;
+					sBatchTable = table;
 				}
 				else
 				{
-					del = ",";
+					sSep = ",";
 				}
 				// a replaced wine moves its cellar, reviews and bookmarks to the new id
-				if (oldDel.ToUpper() == "WINE" && oRecord.Attributes["new_id"] != null) 
+				if (sBatchTable.ToUpper() == "WINE" && oRecord.Attributes["new_id"] != null) 
 				{
 					oStatement.Parameters.Clear();
 					oStatement.Parameters.Add(new SqlCeParameter("@new_id", oRecord.Attributes["new_id"].InnerText));
-					oStatement.Parameters.Add(new SqlCeParameter("@old_id", newDel));
+					oStatement.Parameters.Add(new SqlCeParameter("@old_id", sId));
 					oStatement.CommandText = "UPDATE Cellar SET id_wine = @new_id WHERE id_wine = @old_id";
 					try
 					{
@@ -702,15 +702,15 @@ namespace HandiWine
 				// Parameter names count up within the batch (@id0, @id1, ...) because Parameters
 				// is cleared after each delete.
 				string sParam = "@id" + oDelete.Parameters.Count.ToString();
-				oDelete.Parameters.Add(new SqlCeParameter(sParam, newDel));
-				stmt = stmt + del + sParam;
+				oDelete.Parameters.Add(new SqlCeParameter(sParam, sId));
+				sIdParams = sIdParams + sSep + sParam;
 			} //for
 
 			// final delete
-			if (oldDel != "" && stmt != "") 
+			if (sBatchTable != "" && sIdParams != "") 
 			{
-				del = "";
-				oDelete.CommandText = "DELETE FROM " + QuoteName(oldDel) + " WHERE id IN (" + stmt + ")";
+				sSep = "";
+				oDelete.CommandText = "DELETE FROM " + QuoteName(sBatchTable) + " WHERE id IN (" + sIdParams + ")";
 				try
 				{
 					oDelete.ExecuteScalar();
@@ -784,10 +784,10 @@ namespace HandiWine
 			for (int i = 0; i < oDoc.DocumentElement.ChildNodes.Count; i++) 
 			{
 				XmlElement oTable = (XmlElement) oDoc.DocumentElement.ChildNodes[i];
-				XmlAttribute oTableName = oDoc.DocumentElement.Attributes[oTable.Name];
-				if (oTableName != null) 
+				XmlAttribute oRootNodeAtt = oDoc.DocumentElement.Attributes[oTable.Name];
+				if (oRootNodeAtt != null) 
 				{
-					if (oTableName.InnerText.IndexOf("zip") >= 0) 
+					if (oRootNodeAtt.InnerText.IndexOf("zip") >= 0) 
 					{
 						ZipControl.XmlZip.UncompressNode(oTable);
 					}
