@@ -1,5 +1,4 @@
 using System;
-using CalibCs;
 using System.Windows.Forms;
 
 namespace CalibCs {

@@ -17,9 +17,7 @@ namespace HandiWine
         {
             m_oOptions = new Hashtable();
 
-            Assembly ASM = Assembly.GetExecutingAssembly();
-            Module[] modules = ASM.GetModules();
-            Module module = modules[0];
+            Module module = Assembly.GetExecutingAssembly().GetModules()[0];
             // TrimEnd removes any trailing characters found in the module name, not the name as a
             // suffix, so the path end may lose extra characters.
             m_sAppPath = module.FullyQualifiedName.TrimEnd(module.Name.ToCharArray());

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data.SqlServerCe;
 using FENMERO;
-using System.RAS;
  
 namespace HandiWine
 {
@@ -104,11 +103,11 @@ namespace HandiWine
             if (sFieldName.Substring(0, 3) == "id_")
                 iStart = 3;
 
-            string sTiret = sFieldName.Substring(0 + iStart, 1).ToUpper();
+            string sFirstLetter = sFieldName.Substring(0 + iStart, 1).ToUpper();
             // A leading "id_" is dropped, the first letter is capitalised and underscores become
             // spaces. For example, "id_reviewer" becomes "Reviewer" and "review_date" becomes
             // "Review date".
-            string sFullFieldName = sTiret + sFieldName.Substring(1 + iStart).Replace('_', ' ');
+            string sFullFieldName = sFirstLetter + sFieldName.Substring(1 + iStart).Replace('_', ' ');
 
             FENMEROListViewItem oListItem = new FENMEROListViewItem(sFullFieldName);
             oListItem.Checked = bChecked;

@@ -32,7 +32,7 @@ namespace HandiWine.WSWebComm {
                         sUserId,
                         oData});
             // Invoke returns the return value first, then out parameters, so index 1 is oResult.
-            oResult = ((object)(results[1]));
+            oResult = results[1];
             return ((bool)(results[0]));
         }
         
@@ -50,7 +50,7 @@ namespace HandiWine.WSWebComm {
         /// </summary>
         public bool EndPerformComm(System.IAsyncResult asyncResult, out object oResult) {
             object[] results = this.EndInvoke(asyncResult);
-            oResult = ((object)(results[1]));
+            oResult = results[1];
             return ((bool)(results[0]));
         }
     }
